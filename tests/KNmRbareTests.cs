@@ -18,7 +18,6 @@ namespace KNmRbareBD.Tests
         private readonly KNmRbare server = new KNmRbare();
         private readonly int loginResult;
         private readonly object loginOut;
-        private readonly string loginError;
 
         public KNmRbareTests()
         {
@@ -28,7 +27,8 @@ namespace KNmRbareBD.Tests
             listener.Stop();
             host = ProgramService.Open(port);
             server.Set_Appserver("localhost", port);
-            loginResult = server.ProgramLogin(new object[] { "ana", "clave" }, out loginOut, out loginError);
+            string error;
+            loginResult = server.ProgramLogin(new object[] { "ana", "clave" }, out loginOut, out error);
         }
 
         public void Dispose()
