@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using KNmRbareBD.ServiceReference;
 using KNmRbareBD;
 using KNmRbareWCF;
 using Xunit;
@@ -156,11 +159,37 @@ namespace KNmRbareBD.Tests
             RestartServer();
             object dataOut;
             string error;
+            // Mono reports the dropped session as a timeout: the statement is not sent again, the session is renewed.
+            Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "ana", null, "SELECT 1" }, dataOut);
 
             RestartServer();
             Assert.Equal(new byte[] { 4, 5 }, server.AS_GetRecords("sedes", -1, out recsOut, 0, "", ref parameters, ref ownerData));
+        }
+
+        [Fact]
+        public void StatementsAndUpdatesThatTimeOutAreNotSentAgain()
+        {
+            host.Close();
+            host = new ServiceHost(typeof(SlowService));
+            host.AddServiceEndpoint(typeof(IProgramService), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + port + "/");
+            host.Open();
+            object dataOut, ownerData = null;
+            string error;
+            int errorCount;
+            server.Set_Appserver("localhost", port);
+            ShortenTimeout();
+            Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "INSERT" }, out dataOut, out error));
+            ShortenTimeout();
+            Assert.Throws<COMException>(() => server.AS_ApplyUpdates("cargos", new byte[] { 1 }, -1, out errorCount, ref ownerData));
+            Assert.Equal(2, SlowService.Calls);
+        }
+
+        private void ShortenTimeout()
+        {
+            object channel = typeof(KNmRbare).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(0.5);
         }
 
         [Fact]
@@ -188,6 +217,26 @@ namespace KNmRbareBD.Tests
             object dataOut;
             string error;
             Assert.Throws<COMException>(() => server.ProgramLogin(new object[0], out dataOut, out error));
+        }
+    }
+
+    // Runs EjecutarSQL and AS_ApplyUpdates, then answers only after the client has stopped waiting.
+    public class SlowService : ProgramService, IProgramService
+    {
+        public static int Calls;
+
+        int IProgramService.EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            Interlocked.Increment(ref Calls);
+            Thread.Sleep(1000);
+            return EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+        }
+
+        object IProgramService.AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            Interlocked.Increment(ref Calls);
+            Thread.Sleep(1000);
+            return AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
         }
     }
 }

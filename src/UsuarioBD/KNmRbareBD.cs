@@ -84,15 +84,7 @@ namespace KNmRbareBD
             catch (TimeoutException tex)
             {
                 InicializaServer();
-                object _return = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_return == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return _return;
-                }
+                throw new COMException(tex.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -511,11 +503,7 @@ namespace KNmRbareBD
             catch (TimeoutException tex)
             {
                 this.InicializaServer();
-                object[] arrPrograma = (object[])pDataIN;
-                object[] generOUT;
-                int _return = com.EjecutarSQL(arrPrograma, out generOUT, out pStError);
-                pDataOUT = generOUT;
-                return _return;       
+                throw new COMException(tex.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {

@@ -18,7 +18,7 @@ namespace KNmRbareWCF
         public static ServiceHost Open(string port)
         {
             ServiceHost host = new ServiceHost(typeof(ProgramService));
-            host.AddServiceEndpoint(typeof(IProgramService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/");
+            host.AddServiceEndpoint(typeof(IProgramService), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + port + "/");
             host.Open();
             return host;
         }
