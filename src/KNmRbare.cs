@@ -36,12 +36,12 @@ namespace KNmRbareBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         private void InicializaServer()
         { 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -512,13 +512,11 @@ namespace KNmRbareBD
         }
 
         #region Connection
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            ServiceWrapper<KNmRbareBD.ServiceReference.IProgramService> servicio = new ServiceWrapper<KNmRbareBD.ServiceReference.IProgramService>(valueA, valueB);
-            KNmRbareBD.ServiceReference.IProgramService Channel = servicio.Channel;
-            com = Channel;
+            g_host = host;
+            g_port = port;
+            com = new ServiceWrapper<KNmRbareBD.ServiceReference.IProgramService>(host, port).Channel;
         }
 
 

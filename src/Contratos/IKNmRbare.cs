@@ -11,7 +11,7 @@ namespace KNmRbareBD
     [Guid("3DFEF5EF-B33F-44BF-BCFE-F40AF27EB466")]
     public interface IKNmRbare
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
