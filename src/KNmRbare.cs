@@ -403,9 +403,8 @@ namespace KNmRbareBD
         {
             try
             {
-                object[] arrPrograma = (object[])pArrPrograma;
                 object[] generOUT;
-                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out generOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out generOUT);
                 pDataOUT = generOUT;
             }
             catch (FaultException f)
@@ -430,9 +429,7 @@ namespace KNmRbareBD
         {
             try
             {
-                object[] arrPrograma = (object[])pDataIN;               
-                int _return = com.GenerarRMT(arrPrograma);             
-                return _return;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException f)
             {
@@ -456,8 +453,7 @@ namespace KNmRbareBD
         {
             try
             {
-                object[] arrPrograma = (object[])pDataIN;
-                com.AsignaEmpresa(arrPrograma);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException f)
             {
@@ -481,9 +477,8 @@ namespace KNmRbareBD
         {
             try
             {
-                object[] arrPrograma = (object[])pDataIN;
                 object[] generOUT;
-                int _return = com.EjecutarSQL(arrPrograma, out generOUT, out pStError);
+                int _return = com.EjecutarSQL((object[])pDataIN, out generOUT, out pStError);
                 pDataOUT = generOUT;
                 return _return;
             }
@@ -494,9 +489,8 @@ namespace KNmRbareBD
             catch (CommunicationException cex)
             {
                 this.InicializaServer();
-                object[] arrPrograma = (object[])pDataIN;
                 object[] generOUT;
-                int _return = com.EjecutarSQL(arrPrograma, out generOUT, out pStError);
+                int _return = com.EjecutarSQL((object[])pDataIN, out generOUT, out pStError);
                 pDataOUT = generOUT;
                 return _return;             
             }
