@@ -1,10 +1,7 @@
 using Midas;
-using Microsoft.CSharp;
 using System;
-using System.CodeDom.Compiler;
 using System.ServiceModel;
 using System.Runtime.InteropServices;
-using System.Xml.Serialization;
 using KactusDiscovery;
 
 namespace KNmRbareBD

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Threading;
 using KNmRbareBD.ServiceReference;
-using KNmRbareBD;
 using KNmRbareWCF;
 using Xunit;
 

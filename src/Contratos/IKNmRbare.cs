@@ -1,9 +1,5 @@
-using Microsoft.CSharp;
 using System;
-using System.CodeDom.Compiler;
-using System.ServiceModel;
 using System.Runtime.InteropServices;
-using System.Xml.Serialization;
 
 namespace KNmRbareBD
 {
